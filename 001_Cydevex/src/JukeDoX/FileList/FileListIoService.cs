@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Cydevex.Extensions.Documents.Factory;
 using Cydevex.Extensions.IO;
 using Cydevex.Extensions.Logging;
 using Cydevex.JukeDoX.FileList.Factory;

@@ -280,7 +280,7 @@ public sealed class FileListItem : IDisposable {
 
                 return data != null;
             } catch (Exception e) {
-                _logger.OnError()?.ZLogError(e, e.Message);
+                _logger.OnError()?.ZLogError(e, $"{e.Message}");
 
                 return false;
             }
@@ -328,7 +328,7 @@ public sealed class FileListItem : IDisposable {
 
             return data != null;
         } catch (Exception e) {
-            _logger?.ZLogError(e, e.Message);
+            _logger?.ZLogError(e, $"{e.Message}");
 
             return false;
         }

@@ -3,7 +3,7 @@ using Cydevex.Extensions.Linq;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using Reactive.Bindings.Helpers;
-using Reactive.Bindings.TinyLinq;
+using System.Reactive.Linq;
 using System.Collections;
 using System.Collections.Specialized;
 using System.ComponentModel;

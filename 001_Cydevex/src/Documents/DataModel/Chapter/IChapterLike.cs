@@ -1,0 +1,6 @@
+namespace Cydevex.Documents.DataModel.Chapter;
+
+public interface IChapterLike
+{
+    string Text { get; }
+}
