@@ -147,6 +147,8 @@ public class FileListTests
         Assert.Equal(f.PlayList, new FileListOptionOwner(f.Registry).CurrentValue.DefaultPlayList.Path);
     }
 
+    private const string Voice = "法人向け高品質日本語音声: この製品グレードではサポートされていません。";
+
     // F10
     [Fact]
     public void ProgramOpensRestoresAndSelectsFiles()
@@ -155,13 +157,13 @@ public class FileListTests
         f.Write("a.txt", "first\n\nsecond");
         f.Write("b.txt", "b");
 
-        Assert.Equal(["a\tja-JP\t-\t" + Path.Combine(f.Folder, "a.txt"), "b\tja-JP\t-\t" + Path.Combine(f.Folder, "b.txt")], Start(f, "a.txt", "b.txt"));
+        Assert.Equal(["a\tja-JP\t-\t" + Path.Combine(f.Folder, "a.txt"), "b\tja-JP\t-\t" + Path.Combine(f.Folder, "b.txt"), Voice], Start(f, "a.txt", "b.txt"));
         Assert.Equal(Start(f, "a.txt", "b.txt"), Start(f));
 
         Directory.CreateDirectory(Path.Combine(f.Folder, "Parameters"));
         File.WriteAllText(Path.Combine(f.Folder, "Parameters", "Setting.json"), "{\"FileListOption\": {\"SelectNewOpenedFile\": true}}");
         var selected = Start(f, "a.txt");
-        Assert.Equal(["a\tja-JP\tselected\t" + Path.Combine(f.Folder, "a.txt"), "b\tja-JP\t-\t" + Path.Combine(f.Folder, "b.txt"), "first", "", "second"], selected);
+        Assert.Equal(["a\tja-JP\tselected\t" + Path.Combine(f.Folder, "a.txt"), "b\tja-JP\t-\t" + Path.Combine(f.Folder, "b.txt"), "first", "", "second", Voice], selected);
         Assert.Equal(selected, Start(f));
     }
 

@@ -4,6 +4,7 @@ using Cydevex.JukeDoX.FileList;
 using Cydevex.Documents.Editor;
 using Cydevex.Documents.DataModel.Chapter;
 using Cydevex.Documents.DataModel;
+using Cydevex.Voices;
 using Cydevex.JukeDoX.FileList.Factory;
 
 

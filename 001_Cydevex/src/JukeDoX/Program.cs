@@ -5,12 +5,17 @@ using Cydevex.Extensions.Location;
 using Cydevex.Extensions.Options;
 using Cydevex.JukeDoX.FileList;
 using Cydevex.JukeDoX.FileList.Setting;
+using Cydevex.Stubs.Licence;
+using Cydevex.Voices.HitVoice.Dictionary;
+using Cydevex.Voices.HitVoice.Setting;
+using Cydevex.Voices.HitVoice3;
 
 namespace Cydevex.JukeDoX;
 
 /// <summary>
 /// Joins the file list as the reader's window would: restores the playlist, opens the files named
-/// on the command line, prints the list and the selected chapter, and saves the playlist.
+/// on the command line, prints the list and the selected chapter, starts the voice engine and prints
+/// its status, and saves the playlist.
 /// </summary>
 public static class Program
 {
@@ -42,7 +47,12 @@ public static class Program
             Console.WriteLine(chapter.Text);
         }
 
+        var voices = new HitVoiceV3SynthesizeSystem(new StandInHitVoiceV3FunctionLock(), new HitVoiceV3EngineConfigOwner(registry),
+            new HitVoiceSettingOwner(registry), new HitVoiceDataStoreProvider(new SpecialPath(SpecialPath.Current, Path.Combine("Parameters", "HitVoiceDictionary.json"))));
+        Console.WriteLine($"{voices.EngineName}: {voices.Status.Value}");
+
         ioService.Save();
+        voices.Dispose();
         documentSelector.Dispose();
         foreach (var item in collection.ToArray()) item.Dispose();
         collection.Dispose();

@@ -71,11 +71,11 @@ public sealed class HitVoiceGlobalV3Synthesizer : HitVoiceGlobalSynthesizerBase<
     {
         if (stringSegment.Value.IsNullOrEmpty())
         {
-            Logger.OnTrace()?.ZLogTraceWithPayload(new { stringSegment, setting }, $"音声合成スキップ。");
+            Logger.OnTrace()?.ZLogTrace($"音声合成スキップ。{new { stringSegment, setting }}");
             return;
         }
 
-        Logger.OnTrace()?.ZLogTraceWithPayload(new { stringSegment, setting }, $"音声合成開始 - 文字列");
+        Logger.OnTrace()?.ZLogTrace($"音声合成開始 - 文字列{new { stringSegment, setting }}");
 
         var thread = await GetThreadContextAsync(cancellationToken).ConfigureAwait(false);
         thread.ApplySetting(setting);
@@ -104,11 +104,11 @@ public sealed class HitVoiceGlobalV3Synthesizer : HitVoiceGlobalSynthesizerBase<
     {
         if (symbol.Value.IsNullOrEmpty())
         {
-            Logger.OnTrace()?.ZLogTraceWithPayload(new { symbol, setting }, $"音声合成スキップ。");
+            Logger.OnTrace()?.ZLogTrace($"音声合成スキップ。{new { symbol, setting }}");
             return;
         }
 
-        Logger.OnTrace()?.ZLogTraceWithPayload(new { symbol, setting }, $"音声合成開始 - 発音記号列");
+        Logger.OnTrace()?.ZLogTrace($"音声合成開始 - 発音記号列{new { symbol, setting }}");
 
         // This check is reached only for non-empty strings, so it drops symbol strings made only
         // of whitespace, and it does so without logging a skip.

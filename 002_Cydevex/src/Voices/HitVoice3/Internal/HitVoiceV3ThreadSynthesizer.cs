@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Cydevex.Extensions.Resources;
 
 using ZLogger;
 
