@@ -27,7 +27,7 @@ public sealed class VoiceFixture : IDisposable
     {
         Engine = Path.Combine(Folder, engine);
         Directory.CreateDirectory(Engine);
-        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "HitVoice")))
+        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "HitVoice")).Where(x => !x.EndsWith(HitVoiceUserDicFile.FileName)))
         {
             File.Copy(file, Path.Combine(Engine, Path.GetFileName(file)));
         }
