@@ -165,7 +165,8 @@ public abstract class HitVoiceGlobalSynthesizerBase<TErrorHandler> : IHitVoiceGl
             var buffer = new ArrayBufferWriter<byte>();
             await reader.CopyToAsync(buffer, cancellationToken).ConfigureAwait(false);
             var output = transform(MemoryMarshal.Cast<byte, short>(buffer.WrittenSpan).ToArray());
-            await writer.WriteAsync(MemoryMarshal.AsBytes(output.AsSpan()).ToArray(), cancellationToken).ConfigureAwait(false);
+            writer.Write(MemoryMarshal.AsBytes(output.AsSpan()));
+            await writer.FlushAsync(cancellationToken).ConfigureAwait(false);
             await writer.CompleteAsync().ConfigureAwait(false);
         }
         catch (Exception e)

@@ -14,6 +14,9 @@ public abstract class HitVoiceThreadSynthesizerBase<TErrorHandler>(HitVoiceDll d
 {
     private readonly SemaphoreSlim _running = new(1, 1);
 
+    // One synthesis runs at a time, so the wave buffer is made once and reused.
+    private readonly byte[] _buffer = new byte[bufferSize];
+
     protected TErrorHandler ErrorHandler { get; } = new();
 
     public int KindEx { get => Get(Parameter.Kind); set => Set(Parameter.Kind, value); }
@@ -50,13 +53,12 @@ public abstract class HitVoiceThreadSynthesizerBase<TErrorHandler>(HitVoiceDll d
         try
         {
             ErrorHandler.HandleError(dll.Start(threadNumber, text, symbol));
-            var buffer = new byte[bufferSize];
             while (true)
             {
-                var result = dll.GetWave(threadNumber, buffer, out var written);
+                var result = dll.GetWave(threadNumber, _buffer, out var written);
                 if (ErrorHandler.IsWaveEnd(result)) break;
                 ErrorHandler.HandleError(result);
-                await writer.WriteAsync(buffer.AsMemory(0, written), cancellationToken).ConfigureAwait(false);
+                await writer.WriteAsync(_buffer.AsMemory(0, written), cancellationToken).ConfigureAwait(false);
             }
             await writer.CompleteAsync().ConfigureAwait(false);
         }
