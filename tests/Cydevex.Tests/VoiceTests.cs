@@ -106,6 +106,23 @@ public class VoiceTests
         await Assert.ThrowsAnyAsync<Exception>(() => Speak(synthesizer, new string('あ', 513)));
     }
 
+    // H5, H6: a thread serves one synthesis with its own setting while another waits for it
+    [Fact]
+    public async Task SynthesesStartedTogetherKeepTheirOwnSettings()
+    {
+        using var f = new VoiceFixture();
+        using var system = f.Start();
+        var synthesizer = system.GetSynthesizer(0)!;
+        HitVoiceSetting slow = new() { FixedSpeed = 100 }, fast = new() { FixedSpeed = 200 };
+        var alone = (await Speak(synthesizer, "こんにちは", slow), await Speak(synthesizer, "こんにちは", fast));
+
+        for (var i = 0; i < 5; i++)
+        {
+            var together = await Task.WhenAll(Speak(synthesizer, "こんにちは", slow), Speak(synthesizer, "こんにちは", fast));
+            Assert.Equal(alone, (together[0], together[1]));
+        }
+    }
+
     // H6
     [Theory]
     [InlineData("コンニチワ", false, true, 5 * Tone)]

@@ -25,6 +25,7 @@ public abstract class HitVoiceGlobalSynthesizerBase<TErrorHandler> : IHitVoiceGl
     protected const int SampleRate = 22050;
 
     private readonly IHitVoiceThreadSynthesizer[] _threads;
+    private readonly SemaphoreSlim[] _free;
     private int _nextThread = -1;
 
     protected HitVoiceGlobalSynthesizerBase(string dllPath, string dataFolderPath, int threadCount, int maxStrLength)
@@ -41,6 +42,7 @@ public abstract class HitVoiceGlobalSynthesizerBase<TErrorHandler> : IHitVoiceGl
             throw;
         }
         _threads = Enumerable.Range(0, threadCount).Select(i => CreateThreadSynthesizer(Dll, i)).ToArray();
+        _free = _threads.Select(_ => new SemaphoreSlim(1, 1)).ToArray();
     }
 
     protected HitVoiceDll Dll { get; }
@@ -108,11 +110,14 @@ public abstract class HitVoiceGlobalSynthesizerBase<TErrorHandler> : IHitVoiceGl
 
     protected abstract IHitVoiceThreadSynthesizer CreateThreadSynthesizer(HitVoiceDll dll, int threadNumber);
 
-    protected ValueTask<IHitVoiceThreadSynthesizer> GetThreadContextAsync(CancellationToken cancellationToken)
+    /// <summary>
+    /// Waits for the next thread in turn and holds it for one synthesis: its setting and its run.
+    /// </summary>
+    protected async ValueTask<IHitVoiceThreadSynthesizer> GetThreadContextAsync(CancellationToken cancellationToken)
     {
-        cancellationToken.ThrowIfCancellationRequested();
         var index = (int)((uint)Interlocked.Increment(ref _nextThread) % (uint)_threads.Length);
-        return ValueTask.FromResult(_threads[index]);
+        await _free[index].WaitAsync(cancellationToken).ConfigureAwait(false);
+        return new ThreadLease(_threads[index], _free[index], cancellationToken);
     }
 
     /// <summary>
@@ -177,4 +182,72 @@ public abstract class HitVoiceGlobalSynthesizerBase<TErrorHandler> : IHitVoiceGl
     }
 
     private void Set(Parameter parameter, int value) => ErrorHandler.HandleError(Dll.SetParam(-1, parameter, value));
+
+    /// <summary>
+    /// A thread held for one synthesis. It lets the thread go when its run ends, when the setting
+    /// fails, or when the call is cancelled while no setting or run is under way.
+    /// </summary>
+    private sealed class ThreadLease : IHitVoiceThreadSynthesizer
+    {
+        private const int Held = 0, Busy = 1, Released = 2;
+
+        private readonly IHitVoiceThreadSynthesizer _thread;
+        private readonly SemaphoreSlim _free;
+        private readonly CancellationToken _cancellationToken;
+        private readonly CancellationTokenRegistration _cancellation;
+        private int _state = Held;
+
+        public ThreadLease(IHitVoiceThreadSynthesizer thread, SemaphoreSlim free, CancellationToken cancellationToken)
+        {
+            _thread = thread;
+            _free = free;
+            _cancellationToken = cancellationToken;
+            _cancellation = cancellationToken.Register(() => Release(Held));
+        }
+
+        public void ApplySetting(HitVoiceSetting setting)
+        {
+            Take();
+            try
+            {
+                _thread.ApplySetting(setting);
+            }
+            catch
+            {
+                Release(Busy);
+                throw;
+            }
+            Interlocked.Exchange(ref _state, Held);
+            if (_cancellationToken.IsCancellationRequested) Release(Held);
+        }
+
+        public Task WaveOut(string text, PipeWriter writer, CancellationToken cancellationToken) => Run(() => _thread.WaveOut(text, writer, cancellationToken));
+
+        public Task WaveOutSym(string symbol, PipeWriter writer, CancellationToken cancellationToken) => Run(() => _thread.WaveOutSym(symbol, writer, cancellationToken));
+
+        private async Task Run(Func<Task> run)
+        {
+            Take();
+            try
+            {
+                await run().ConfigureAwait(false);
+            }
+            finally
+            {
+                Release(Busy);
+            }
+        }
+
+        private void Take()
+        {
+            if (Interlocked.CompareExchange(ref _state, Busy, Held) != Held) throw new OperationCanceledException(_cancellationToken);
+        }
+
+        private void Release(int from)
+        {
+            if (Interlocked.CompareExchange(ref _state, Released, from) != from) return;
+            _cancellation.Unregister();
+            _free.Release();
+        }
+    }
 }
