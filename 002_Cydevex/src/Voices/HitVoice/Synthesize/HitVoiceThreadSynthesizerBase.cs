@@ -6,15 +6,14 @@ using Parameter = Cydevex.Voices.HitVoice.Interop.HitVoiceDll.Parameter;
 namespace Cydevex.Voices.HitVoice.Synthesize;
 
 /// <summary>
-/// One engine thread: its settings go to the engine as they are set, and it runs one synthesis at
-/// a time, writing the wave buffers it drains into the writer.
+/// One engine thread: its settings go to the engine as they are set, and it runs a synthesis,
+/// writing the wave buffers it drains into the writer.
 /// </summary>
 public abstract class HitVoiceThreadSynthesizerBase<TErrorHandler>(HitVoiceDll dll, int threadNumber, int bufferSize) : IHitVoiceThreadSynthesizer
     where TErrorHandler : IHitVoiceThreadSynthesizerErrorHandler, new()
 {
-    private readonly SemaphoreSlim _running = new(1, 1);
-
-    // One synthesis runs at a time, so the wave buffer is made once and reused.
+    // The global synthesizer gives the thread to one synthesis at a time, so the wave buffer is
+    // made once and reused.
     private readonly byte[] _buffer = new byte[bufferSize];
 
     protected TErrorHandler ErrorHandler { get; } = new();
@@ -49,7 +48,6 @@ public abstract class HitVoiceThreadSynthesizerBase<TErrorHandler>(HitVoiceDll d
 
     private async Task Run(string text, bool symbol, PipeWriter writer, CancellationToken cancellationToken)
     {
-        await _running.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
             ErrorHandler.HandleError(dll.Start(threadNumber, text, symbol));
@@ -66,10 +64,6 @@ public abstract class HitVoiceThreadSynthesizerBase<TErrorHandler>(HitVoiceDll d
         {
             await writer.CompleteAsync(e).ConfigureAwait(false);
             throw;
-        }
-        finally
-        {
-            _running.Release();
         }
     }
 
