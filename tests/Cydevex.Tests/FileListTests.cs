@@ -57,6 +57,13 @@ public class FileListTests
 
         a.Selected.Value = true;
         Assert.True(list.AllSelected.Value);
+
+        // A removal alone updates both flags.
+        a.Selected.Value = false;
+        Assert.True(list.TryRemove(a));
+        Assert.True(list.AllSelected.Value);
+        Assert.True(list.TryRemove(b));
+        Assert.False(list.AnySelected.Value);
     }
 
     // F5, F6

@@ -53,10 +53,11 @@ namespace Cydevex.JukeDoX.FileList
 
         public void SelectChapter(IChapterLike? chapter)
         {
-            // Null resets to AllChapter when it is non-null, otherwise to the first chapter.
+            // Null resets as a new document does: to AllChapter when HasAllChapter, otherwise to the
+            // first chapter.
             if (chapter is null)
             {
-                SelectedChapter.Value = SelectedDocument.Value?.AllChapter ?? SelectedDocument.Value?.Chapters.FirstOrDefault();
+                SelectedChapter.Value = SelectedDocument.Value is { HasAllChapter: true } document ? document.AllChapter : SelectedDocument.Value?.Chapters.FirstOrDefault();
             }
             else
             {

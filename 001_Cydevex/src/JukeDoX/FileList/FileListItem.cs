@@ -132,11 +132,11 @@ public sealed class FileListItem : IDisposable {
     public async ValueTask Initialize(CancellationToken cancellationToken) {
         await GetLoader(cancellationToken);
 
-        if (await TryLoadModifying()) {
+        if (await TryLoadModifying(cancellationToken)) {
             return;
         }
 
-        await TryLoad();
+        await TryLoad(cancellationToken);
     }
 
     public void Reload() {
@@ -251,13 +251,13 @@ public sealed class FileListItem : IDisposable {
         return LoaderCandidates?.GetCandidate();
     }
 
-    private async Task<bool> TryLoadModifying() {
+    private async Task<bool> TryLoadModifying(CancellationToken cancellationToken) {
         // Shares the lock with TryLoad so the two loads never replace Data at the same time.
         using var _ = await _locker.LockAsync();
         using var __ = Loading.ProcessStart();
 
         if (SavePath.Value is { } path && path.Exists()) {
-            var cts = new CancellationTokenSource();
+            using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
             try {
                 var data = await _modifiedFileSerializer.Deserialize(DocumentOrigin, path, cts.Token);
@@ -289,11 +289,11 @@ public sealed class FileListItem : IDisposable {
         return false;
     }
 
-    private async ValueTask<bool> TryLoad() {
+    private async ValueTask<bool> TryLoad(CancellationToken cancellationToken = default) {
         using var _ = await _locker.LockAsync();
         using var __ = Loading.ProcessStart();
 
-        var cts = new CancellationTokenSource();
+        using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
         var loader = await GetLoader(cts.Token);
 
@@ -345,6 +345,7 @@ public sealed class FileListItem : IDisposable {
         }
 
         if (disposing) {
+            Data.Value?.Dispose();
             _d.Dispose();
         }
 

@@ -25,13 +25,14 @@ namespace Cydevex.JukeDoX.FileList
             _list = new ObservableLockList<FileListItem>();
 
             // Recomputed from the whole list on every Selected change of any item, not just the
-            // one that fired. The seed covers the state at construction, so an empty list starts
+            // one that fired, and on every change of the list, since a removal fires no Selected
+            // change. The seed covers the state at construction, so an empty list starts
             // as false. DistinctUntilChanged suppresses repeats.
-            AnySelected = _list.ObserveElementObservableProperty(x => x.Selected).Select(_ => _list.Any(i => i.Selected.Value)).ToReadOnlyReactivePropertySlim(_list.Any(x => x.Selected.Value), mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(_d);
+            AnySelected = _list.ObserveElementObservableProperty(x => x.Selected).ToUnit().Merge(_list.CollectionChangedAsObservable().ToUnit()).Select(_ => _list.Any(i => i.Selected.Value)).ToReadOnlyReactivePropertySlim(_list.Any(x => x.Selected.Value), mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(_d);
 
             // Same pattern as AnySelected. All is true on an empty sequence, so an empty list
             // starts with AllSelected true.
-            AllSelected = _list.ObserveElementObservableProperty(x => x.Selected).Select(_ => _list.All(i => i.Selected.Value)).ToReadOnlyReactivePropertySlim(_list.All(x => x.Selected.Value), mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(_d);
+            AllSelected = _list.ObserveElementObservableProperty(x => x.Selected).ToUnit().Merge(_list.CollectionChangedAsObservable().ToUnit()).Select(_ => _list.All(i => i.Selected.Value)).ToReadOnlyReactivePropertySlim(_list.All(x => x.Selected.Value), mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(_d);
         }
 
         public event NotifyCollectionChangedEventHandler CollectionChanged
