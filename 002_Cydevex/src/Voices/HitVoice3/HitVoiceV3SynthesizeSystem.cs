@@ -293,25 +293,34 @@ public sealed partial class HitVoiceV3SynthesizeSystem : IHitVoiceSynthesizeSyst
 
         var synthesizer = new HitVoiceGlobalV3Synthesizer(arg.Dll, arg.Voice);
 
-        using IHitVoiceDictionaryOperation ops = synthesizer.OpenDictionary();
-        // All stored entries are registered and saved once per new synthesizer. The using block
-        // closes the dictionary before the voices are listed.
-        foreach (var entry in _dataStoreProvider.GetEntries())
+        try
         {
-            ops.RegWordEx2(entry);
+            using IHitVoiceDictionaryOperation ops = synthesizer.OpenDictionary();
+            // All stored entries are registered and saved once per new synthesizer. The using block
+            // closes the dictionary before the voices are listed.
+            foreach (var entry in _dataStoreProvider.GetEntries())
+            {
+                ops.RegWordEx2(entry);
+            }
+
+            ops.Save();
+
+            var voices = HitVoiceV3Infos.GetVoices(arg.Voice, arg.Mode).ToArray();
+
+            string status = $"{voices.Length}音声が正常に初期化されました。";
+
+            return new InstancePack(
+                synthesizer,
+                voices,
+                status,
+                arg);
         }
-
-        ops.Save();
-
-        var voices = HitVoiceV3Infos.GetVoices(arg.Voice, arg.Mode).ToArray();
-
-        string status = $"{voices.Length}音声が正常に初期化されました。";
-
-        return new InstancePack(
-            synthesizer,
-            voices,
-            status,
-            arg);
+        catch
+        {
+            // A synthesizer that is not handed out is ended here, then the error goes on.
+            synthesizer.Dispose();
+            throw;
+        }
     }
 
     private static IEnumerable<string> OnCheckInitInfoChanged(InitPack arg)
