@@ -28,11 +28,12 @@ namespace Cydevex.JukeDoX.FileList
             // one that fired, and on every change of the list, since a removal fires no Selected
             // change. The seed covers the state at construction, so an empty list starts
             // as false. DistinctUntilChanged suppresses repeats.
-            AnySelected = _list.ObserveElementObservableProperty(x => x.Selected).ToUnit().Merge(_list.CollectionChangedAsObservable().ToUnit()).Select(_ => _list.Any(i => i.Selected.Value)).ToReadOnlyReactivePropertySlim(_list.Any(x => x.Selected.Value), mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(_d);
+            var changed = _list.ObserveElementObservableProperty(x => x.Selected).ToUnit().Merge(_list.CollectionChangedAsObservable().ToUnit());
+            AnySelected = changed.Select(_ => _list.Any(i => i.Selected.Value)).ToReadOnlyReactivePropertySlim(_list.Any(x => x.Selected.Value), mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(_d);
 
             // Same pattern as AnySelected. All is true on an empty sequence, so an empty list
             // starts with AllSelected true.
-            AllSelected = _list.ObserveElementObservableProperty(x => x.Selected).ToUnit().Merge(_list.CollectionChangedAsObservable().ToUnit()).Select(_ => _list.All(i => i.Selected.Value)).ToReadOnlyReactivePropertySlim(_list.All(x => x.Selected.Value), mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(_d);
+            AllSelected = changed.Select(_ => _list.All(i => i.Selected.Value)).ToReadOnlyReactivePropertySlim(_list.All(x => x.Selected.Value), mode: ReactivePropertyMode.DistinctUntilChanged).AddTo(_d);
         }
 
         public event NotifyCollectionChangedEventHandler CollectionChanged
