@@ -30,14 +30,14 @@ namespace Cydevex.JukeDoX.FileList
             // Every document change overwrites the chapter, including one set through
             // SelectChapter. The initial value comes from the document present at construction.
             SelectedChapter = SelectedDocument
-                .Select(SelectChapterChild)
-                .ToReactivePropertySlim(SelectChapterChild(SelectedDocument.Value))
+                .Select(SelectDefaultChapter)
+                .ToReactivePropertySlim(SelectDefaultChapter(SelectedDocument.Value))
                 .AddTo(_d);
             return;
 
             // Prefers AllChapter when HasAllChapter is true, otherwise the first chapter. Returns
             // null when there is no document or it has no chapters.
-            static IChapterLike? SelectChapterChild(IDocumentData? document)
+            static IChapterLike? SelectDefaultChapter(IDocumentData? document)
             {
                 if(document is null) return null;
                 return document.HasAllChapter

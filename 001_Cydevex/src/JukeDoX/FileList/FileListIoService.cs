@@ -67,20 +67,20 @@ namespace Cydevex.JukeDoX.FileList
                                 foreach(var item in array)
                                 {
                                     if(item is JsonObject jsonObject
-                                        && jsonObject.TryGetPropertyValue("Path", out var path2)
+                                        && jsonObject.TryGetPropertyValue("Path", out var pathNode)
                                     )
                                     {
-                                        if(JsonSerializer.Deserialize<DocumentOrigin>(path2) is { Exists: true } origin)
+                                        if(JsonSerializer.Deserialize<DocumentOrigin>(pathNode) is { Exists: true } origin)
                                         {
-                                            if (await _factory.OpenSavedAsync(origin, jsonObject, cancellationToken) is { } ns)
+                                            if (await _factory.OpenSavedAsync(origin, jsonObject, cancellationToken) is { } openedItem)
                                             {
                                                 // If several entries are marked Selected, the last
                                                 // one opened wins.
-                                                if (jsonObject.TryGetPropertyValue("Selected", out var ss))
+                                                if (jsonObject.TryGetPropertyValue("Selected", out var selectedNode))
                                                 {
-                                                    if (JsonSerializer.Deserialize<bool>(ss ))
+                                                    if (JsonSerializer.Deserialize<bool>(selectedNode))
                                                     {
-                                                        selectedItem = ns;
+                                                        selectedItem = openedItem;
                                                     }
                                                 }
                                             }

@@ -29,7 +29,7 @@ namespace Cydevex.JukeDoX.FileList;
 [Logging("StaticLogger", "_logger")]
 public sealed class FileListItem : IDisposable {
     private const string LanguageSettingKey = "Language";
-    private const string LoaderSettingKey = "EditedFile";
+    private const string EditedFileSettingKey = "EditedFile";
     private readonly    AsyncLocker _locker = new AsyncLocker();
     private readonly    FileDataLoaderProvider          _loaderProvider;
     private readonly    IModifiedFileSerializer         _modifiedFileSerializer;
@@ -63,7 +63,7 @@ public sealed class FileListItem : IDisposable {
         // used only if that file still exists, and failing both the item starts with no save path.
         var savePath = options switch {
             { Overwrite: true }                     => new FilePath?(DocumentOrigin.FilePath.AsFilePath()),
-            { } when options.GetValue<string>(LoaderSettingKey) is { } loaderSettingValue && File.Exists(loaderSettingValue) => (FilePath)loaderSettingValue,
+            { } when options.GetValue<string>(EditedFileSettingKey) is { } editedFilePath && File.Exists(editedFilePath) => (FilePath)editedFilePath,
             _                                       => null
         };
 
@@ -237,8 +237,8 @@ public sealed class FileListItem : IDisposable {
             obj.Add(LanguageSettingKey, JsonSerializer.SerializeToNode(language, options));
         }
 
-        if (SavePath.Value is { } loaderPath) {
-            obj.Add(LoaderSettingKey, JsonValue.Create(loaderPath.ToString()));
+        if (SavePath.Value is { } savePath) {
+            obj.Add(EditedFileSettingKey, JsonValue.Create(savePath.ToString()));
         }
 
         return obj;
@@ -307,10 +307,8 @@ public sealed class FileListItem : IDisposable {
             SavePath.Value = (FilePath)loader.DocumentOrigin.FilePath;
         }
 
-        var d = loader.Loader;
-
         try {
-            var data = await d.Load(DocumentOrigin, cts.Token);
+            var data = await loader.Loader.Load(DocumentOrigin, cts.Token);
 
             if (cts.IsCancellationRequested) {
                 return false;
