@@ -149,8 +149,7 @@ public sealed partial class HitVoiceV3SynthesizeSystem : IHitVoiceSynthesizeSyst
     {
         lock (_lock)
         {
-            var items = Voices.Value;
-            return items.Any(x => x.Kind == kind) ? Global.Value : null;
+            return Voices.Value.Any(x => x.Kind == kind) ? Global.Value : null;
         }
     }
 
@@ -244,19 +243,18 @@ public sealed partial class HitVoiceV3SynthesizeSystem : IHitVoiceSynthesizeSyst
         yield return Directories.UserAppRoaming;
     }
 
-    private void OnInitInfoChanged(InitPack obj)
+    private void OnInitInfoChanged(InitPack initInfo)
     {
         lock (_lock)
         {
-            var preValue = Instance.Value;
             // Skips a rebuild only when the inputs are unchanged, a synthesizer exists and the
             // voice count fits the mode: 2 for Use2, 10 for Use10, none otherwise. Anything else
             // rebuilds, so Refresh can recover a failed or incomplete start.
-            if (preValue is { } oldValue)
+            if (Instance.Value is { } oldValue)
             {
-                bool equals = oldValue.InitPack.Equals(obj);
+                bool equals = oldValue.InitPack.Equals(initInfo);
                 bool hasSynthesizer = oldValue.Synthesizer is not null;
-                bool hasRightVoiceCount = obj.Mode switch
+                bool hasRightVoiceCount = initInfo.Mode switch
                 {
                     HitVoiceV3UseMode.Use2 => InternalVoices.Value.Count == 2,
                     HitVoiceV3UseMode.Use10 => InternalVoices.Value.Count == 10,
@@ -268,7 +266,7 @@ public sealed partial class HitVoiceV3SynthesizeSystem : IHitVoiceSynthesizeSyst
 
             // The new instance is built before the old synthesizer is disposed. If Initialize
             // throws, the old state stays published.
-            var instance = Initialize(obj);
+            var instance = Initialize(initInfo);
             InternalSynthesizer.Value?.Dispose();
             Instance.Value = instance;
             InternalSynthesizer.Value = instance.Synthesizer;
@@ -277,21 +275,21 @@ public sealed partial class HitVoiceV3SynthesizeSystem : IHitVoiceSynthesizeSyst
         }
     }
 
-    private InstancePack Initialize(InitPack arg)
+    private InstancePack Initialize(InitPack initInfo)
     {
         // Returns every error found. The synthesizer is not created, and the joined messages
         // become the status text.
-        string[] errors = OnCheckInitInfoChanged(arg).ToArray();
+        string[] errors = CheckInitInfo(initInfo).ToArray();
         if (errors is { Length: > 0 })
         {
             return new InstancePack(
                 null,
                 Array.Empty<HitVoiceInfo>(),
                 errors.JoinString("\r\n"),
-                arg);
+                initInfo);
         }
 
-        var synthesizer = new HitVoiceGlobalV3Synthesizer(arg.Dll, arg.Voice);
+        var synthesizer = new HitVoiceGlobalV3Synthesizer(initInfo.Dll, initInfo.Voice);
 
         try
         {
@@ -305,7 +303,7 @@ public sealed partial class HitVoiceV3SynthesizeSystem : IHitVoiceSynthesizeSyst
 
             ops.Save();
 
-            var voices = HitVoiceV3Infos.GetVoices(arg.Voice, arg.Mode).ToArray();
+            var voices = HitVoiceV3Infos.GetVoices(initInfo.Voice, initInfo.Mode).ToArray();
 
             string status = $"{voices.Length}音声が正常に初期化されました。";
 
@@ -313,7 +311,7 @@ public sealed partial class HitVoiceV3SynthesizeSystem : IHitVoiceSynthesizeSyst
                 synthesizer,
                 voices,
                 status,
-                arg);
+                initInfo);
         }
         catch
         {
@@ -323,10 +321,10 @@ public sealed partial class HitVoiceV3SynthesizeSystem : IHitVoiceSynthesizeSyst
         }
     }
 
-    private static IEnumerable<string> OnCheckInitInfoChanged(InitPack arg)
+    private static IEnumerable<string> CheckInitInfo(InitPack initInfo)
     {
         // An unsupported mode gives this single message and skips the file checks.
-        if (arg.Mode == HitVoiceV3UseMode.None)
+        if (initInfo.Mode == HitVoiceV3UseMode.None)
         {
             yield return "この製品グレードではサポートされていません。";
             yield break;
@@ -334,18 +332,18 @@ public sealed partial class HitVoiceV3SynthesizeSystem : IHitVoiceSynthesizeSyst
 
         // A missing DLL and a wrong DLL exclude each other, but the voice folder is checked on its
         // own, so up to two messages can come back.
-        if (!File.Exists(arg.Dll))
+        if (!File.Exists(initInfo.Dll))
         {
-            yield return $"指定されたDLLファイル{arg.Dll}が存在しません。";
+            yield return $"指定されたDLLファイル{initInfo.Dll}が存在しません。";
         }
-        else if(!HitVoiceV3Files.IsV3Dll(arg.Dll))
+        else if(!HitVoiceV3Files.IsV3Dll(initInfo.Dll))
         {
-            yield return $"指定されたDLLファイル{arg.Dll}が高品質音声のものではありません。";
+            yield return $"指定されたDLLファイル{initInfo.Dll}が高品質音声のものではありません。";
         }
 
-        if (!Directory.Exists(arg.Voice))
+        if (!Directory.Exists(initInfo.Voice))
         {
-            yield return $"指定された音声フォルダー{arg.Voice}が存在しません。";
+            yield return $"指定された音声フォルダー{initInfo.Voice}が存在しません。";
         }
     }
 
