@@ -70,16 +70,13 @@ public static class HitVoiceV3Files
 
         // The folder of the first matching file is used, and other matches in other folders are
         // ignored.
-        var folder = list.Select(Path.GetDirectoryName).FirstOrDefault(x => x != null);
-        if (folder == null) return null;
-
-        return folder;
+        return list.Select(Path.GetDirectoryName).FirstOrDefault(x => x != null);
     }
 
-    public static bool IsValidDirectory(string? file, HitVoiceV3UseMode mode)
+    public static bool IsValidDirectory(string? directory, HitVoiceV3UseMode mode)
     {
         // A folder is valid only if every template file for the mode is present in it.
-        return Directory.Exists(file) && HitVoiceV3Infos.GetTemplates(mode).All(x => File.Exists(Path.Combine(file, x.FileName)));
+        return Directory.Exists(directory) && HitVoiceV3Infos.GetTemplates(mode).All(x => File.Exists(Path.Combine(directory, x.FileName)));
     }
 
     public static bool IsValidDll(string? file)

@@ -67,14 +67,14 @@ public static class HitVoiceV3Infos
     /// </summary>
     public static IEnumerable<HitVoiceInfo> GetVoices(string directory, HitVoiceV3UseMode mode)
     {
-        foreach (var v in GetTemplates(mode))
+        foreach (var template in GetTemplates(mode))
         {
-            var p = Path.Combine(directory, v.FileName);
+            var path = Path.Combine(directory, template.FileName);
 
-            if (!File.Exists(p))
+            if (!File.Exists(path))
                 continue;
 
-            yield return new HitVoice.Setting.HitVoiceInfo(v.Number, v.FullName, p, v.StandardNumber, v.IsCompact);
+            yield return new HitVoiceInfo(template.Number, template.FullName, path, template.StandardNumber, template.IsCompact);
         }
     }
 
