@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using Cydevex.Extensions.BaseLibrary;
 
 namespace Cydevex.Extensions.Location;
 
@@ -24,7 +25,7 @@ public sealed record SpecialPath(string Root, string Relative = "")
             var path = System.IO.Path.GetFullPath(Root switch
             {
                 LocalUserDocuments => System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), Relative),
-                LocalAppDataSetting => System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), Relative),
+                LocalAppDataSetting => System.IO.Path.Combine(Directories.UserAppLocal, Relative),
                 Current => System.IO.Path.Combine(Environment.CurrentDirectory, Relative),
                 _ => Relative,
             });
